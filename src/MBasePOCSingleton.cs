@@ -18,7 +18,7 @@ namespace MBaseAccess
     {
         private static MBasePOCSingleton mbase = null;
 
-        private MBasePOCSingleton() { }
+        private MBasePOCSingleton() { Encoding.RegisterProvider(CodePagesEncodingProvider.Instance); }
 
         /// <summary>
         /// Lazily created on first access, with no locking.
@@ -153,6 +153,7 @@ namespace MBaseAccess
             catch (Exception ex)
             {
                 Logging.WriteLog(ex.Message);
+                return null;
             }
             finally
             {
@@ -221,13 +222,13 @@ namespace MBaseAccess
                     stm.Write(ba, 0, ba.Length);
                     stm.Flush();
 
-                    // The read buffer is sized for header, echoed input and response together, and
-                    // matches the ReceiveBufferSize set above. A single Read may return fewer
-                    // bytes than this.
+                    // The read buffer is sized for header, echoed input and response together, as
+                    // set in ReceiveBufferSize above, which the socket may report back larger. A
+                    // single Read may return fewer bytes than this.
                     int DataLength = HeaderMessageLength + InputLength + ResponseLength;
                     Logging.WriteLog("> Read Stream [Length:" + DataLength.ToString() + "]");
                     byte[] allData = new byte[DataLength];
-                    stm.Read(allData, 0, tcpclnt.ReceiveBufferSize);
+                    stm.Read(allData, 0, DataLength);
                     DataTable responseData = GetResponseFormat(transactionCode);
 
                     #region "Parsing"

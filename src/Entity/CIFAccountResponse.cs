@@ -1,0 +1,9 @@
+namespace MBaseAccess.Entity
+{
+    /// <summary>
+    /// The result of an accepted CIFCreation.
+    /// </summary>
+    public class CIFAccountResponse
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace MBaseAccess.Entity
+{
+    /// <summary>
+    /// The input of VerifyCitizenID.
+    /// </summary>
+    public class VerifyCitizenID
+    {
+    }
+}

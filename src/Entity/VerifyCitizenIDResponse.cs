@@ -1,0 +1,9 @@
+namespace MBaseAccess.Entity
+{
+    /// <summary>
+    /// The result of VerifyCitizenID when the host is reachable.
+    /// </summary>
+    public class VerifyCitizenIDResponse
+    {
+    }
+}
