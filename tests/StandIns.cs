@@ -1,4 +1,5 @@
 using MBaseStubs;
+using Microsoft.Data.SqlClient;
 using System;
 using System.Configuration;
 using Xunit;
@@ -16,6 +17,8 @@ namespace MBaseAccess.Tests
         public StandIns()
         {
             Host.Start(HostPort);
+            string dataSource = new SqlConnectionStringBuilder(ConfigurationManager.ConnectionStrings["MBase"].ConnectionString).DataSource;
+            new SqlServerStub().Start(Convert.ToInt32(dataSource.Split(',')[1]));
         }
 
         public void Dispose()
