@@ -21,6 +21,22 @@ namespace MBaseAccess.Tests
             new SqlServerStub().Start(Convert.ToInt32(dataSource.Split(',')[1]));
         }
 
+        /// <summary>
+        /// Runs the action with the host stand-in stopped, and starts it again after.
+        /// </summary>
+        public void WhileHostIsDown(Action action)
+        {
+            Host.Stop();
+            try
+            {
+                action();
+            }
+            finally
+            {
+                Host.Start(HostPort);
+            }
+        }
+
         public void Dispose()
         {
             Host.Stop();

@@ -29,15 +29,7 @@ namespace MBaseAccess.Tests
         [Fact]
         public void NoListenerGivesNull()
         {
-            standIns.Host.Stop();
-            try
-            {
-                Assert.Null(MBasePOCSingleton.Instance.VerifyCitizenID(new VerifyCitizenID(), message));
-            }
-            finally
-            {
-                standIns.Host.Start(standIns.HostPort);
-            }
+            standIns.WhileHostIsDown(() => Assert.Null(MBasePOCSingleton.Instance.VerifyCitizenID(new VerifyCitizenID(), message)));
         }
     }
 }
