@@ -130,7 +130,7 @@ namespace MBaseStubs
         private static void Send(Stream stream, byte[] reply)
         {
             byte packetId = 1;
-            for (int offset = 0; offset == 0 || offset < reply.Length; offset += 4088)
+            for (int offset = 0; offset < reply.Length; offset += 4088)
             {
                 int length = Math.Min(4088, reply.Length - offset);
                 byte[] packet = new byte[8 + length];

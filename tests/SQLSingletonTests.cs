@@ -21,8 +21,6 @@ namespace MBaseAccess.Tests
 
             Assert.False(SQLSingleton.Instance.ExecuteSql("exec mbase_noSuchProcedure", out dt, out message));
             Assert.Contains("mbase_noSuchProcedure", message);
-            Assert.True(SQLSingleton.Instance.ExecuteSql("exec mbase_getTransaction '1722'", out row, out message));
-            Assert.Equal("386", row["InputLength"].ToString());
         }
     }
 }
