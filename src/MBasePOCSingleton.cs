@@ -310,6 +310,10 @@ namespace MBaseAccess
             {
                 throw ex;
             }
+            finally
+            {
+                tcpclnt.Close();
+            }
 
             return response;
         }
@@ -1093,6 +1097,10 @@ namespace MBaseAccess
 
                         #endregion "Set Input Property"
                     }
+                }
+                else
+                {
+                    Logging.WriteLog("[GetInputFormat:" + error + "]");
                 }
 
                 return dt;

@@ -96,6 +96,9 @@ namespace MBaseAccess.Tests
                     Ebcdic("E000001").CopyTo(request, 341);
                     Ebcdic("CUSTOMER EXISTS".PadRight(50)).CopyTo(request, 348);
                     stream.Write(request);
+                    // The library closes its end after the rejection.
+                    client.ReceiveTimeout = 5000;
+                    Assert.Equal(0, stream.Read(new byte[1]));
                 });
                 try
                 {
