@@ -216,10 +216,10 @@ namespace MBaseAccess
                     Stream stm = tcpclnt.GetStream();
 
                     Logging.WriteLog("> Create Input Message");
-                    byte[] ba = CreateInputMessage(MbaseHeader, oCif, TerminalId, ReferenceNumber, AS400UserId, BranchNumber, ClientDate, ClientTime);
+                    byte[] request = CreateInputMessage(MbaseHeader, oCif, TerminalId, ReferenceNumber, AS400UserId, BranchNumber, ClientDate, ClientTime);
 
-                    Logging.WriteLog("> Write Stream [Length:" + ba.Length.ToString() + "]");
-                    stm.Write(ba, 0, ba.Length);
+                    Logging.WriteLog("> Write Stream [Length:" + request.Length.ToString() + "]");
+                    stm.Write(request, 0, request.Length);
                     stm.Flush();
 
                     // The read buffer is sized for header, echoed input and response together, as
@@ -330,12 +330,12 @@ namespace MBaseAccess
                 {
                     // An all-zero alphanumeric field means the host sent no text, so a fixed
                     // message is returned instead of decoding the zeros.
-                    bool isNULLVaule = false;
+                    bool hasValue = false;
                     foreach (byte item in data)
                     {
-                        if (item != 0) { isNULLVaule = true; break; }
+                        if (item != 0) { hasValue = true; break; }
                     }
-                    if (!isNULLVaule) { return "Unidentify error."; }
+                    if (!hasValue) { return "Unidentify error."; }
                 }
                 // Alphanumeric and signed fields are decoded with the same EBCDIC code page used
                 // to build the request.
@@ -359,9 +359,9 @@ namespace MBaseAccess
                 }
 
                 string hexData = hex.ToString();
-                string sigh = hexData.Substring(hexData.Length - 1);
+                string sign = hexData.Substring(hexData.Length - 1);
                 hexData = hexData.Substring(0, hexData.Length - 1);
-                if (sigh.ToUpper() == "D") { hexData = "-" + hexData; }
+                if (sign.ToUpper() == "D") { hexData = "-" + hexData; }
                 hex = null;
                 return hexData;
             }
@@ -1142,16 +1142,16 @@ namespace MBaseAccess
                 // 0x3F, "-5" becomes 0x5D, and "0" becomes 0x0F.
                 Stack<byte> result = new Stack<byte>();
                 int intData = Convert.ToInt32(data);
-                byte sigh;
+                byte packedByte;
 
                 if (intData < 0)
                 {
-                    sigh = 0x0D;
+                    packedByte = 0x0D;
                     intData = -intData;
                 }
                 else
                 {
-                    sigh = 0x0F;
+                    packedByte = 0x0F;
                 }
 
                 // Digits are taken from the lowest upward. The first digit shares a byte with the
@@ -1162,21 +1162,21 @@ namespace MBaseAccess
                 {
                     if (isOdd)
                     {
-                        sigh = (byte)(intData % 10);
+                        packedByte = (byte)(intData % 10);
                     }
                     else
                     {
-                        sigh = (byte)(sigh | (byte)((intData % 10) << 4));
+                        packedByte = (byte)(packedByte | (byte)((intData % 10) << 4));
                     }
 
                     intData /= 10;
                     isOdd = !isOdd;
 
-                    if (isOdd) { result.Push(sigh); }
+                    if (isOdd) { result.Push(packedByte); }
                 }
 
                 //For odd digit
-                if (!isOdd) { result.Push(sigh); }
+                if (!isOdd) { result.Push(packedByte); }
 
                 // The result is left-padded with 0x00 to the field length. For "123" in a 3-byte
                 // field that gives 0x00 0x12 0x3F. Stack.ToArray returns the last pushed byte
