@@ -246,8 +246,6 @@ namespace MBaseAccess
                         byte[] DataResDesc = new byte[50]; // Response Description  348 - 397
 
                         int RsIndex = 0;
-
-                        RsIndex = 0;
                         for (int i = 341; i <= 347; i++) { DataResCode[RsIndex] = allData[i]; RsIndex++; }
 
                         RsIndex = 0;
@@ -1166,7 +1164,7 @@ namespace MBaseAccess
                     }
                     else
                     {
-                        packedByte = (byte)(packedByte | (byte)((intData % 10) << 4));
+                        packedByte = (byte)(packedByte | ((intData % 10) << 4));
                     }
 
                     intData /= 10;
